@@ -87,14 +87,14 @@ namespace Subassembly
         {
             try
             {
-                Assembly a = Assembly.LoadFrom(dllFile);
+                Assembly proxyAssembly = Assembly.LoadFrom(dllFile);
                 
-                Type myType = a.GetType("Autodesk.SubassemblyComposer.CivilRuntime.DoubleFaceBarrier", true);
-                _DrawMethod = myType.GetMethod("Draw");
-                _GetLogicalNamesMethod = myType.GetMethod("GetLogicalNames");
-                _GetInputParametersMethod = myType.GetMethod("GetInputParameters");
-                _GetOutputParametersMethod = myType.GetMethod("GetOutputParameters");
-                _subassemblyProxy = Activator.CreateInstance(myType);
+                Type proxyType = proxyAssembly.GetType("Autodesk.SubassemblyComposer.CivilRuntime.DoubleFaceBarrier", true);
+                _DrawMethod = proxyType.GetMethod("Draw");
+                _GetLogicalNamesMethod = proxyType.GetMethod("GetLogicalNames");
+                _GetInputParametersMethod = proxyType.GetMethod("GetInputParameters");
+                _GetOutputParametersMethod = proxyType.GetMethod("GetOutputParameters");
+                _subassemblyProxy = Activator.CreateInstance(proxyType);
             }
             catch (System.Exception)
             {
