@@ -10,13 +10,13 @@ namespace Civil3D
         static void Main()
         {
             string dir = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            Assembly a = Assembly.LoadFrom(System.IO.Path.Combine(dir, "Subassembly.dll"));
+            Assembly subassemblyAssembly = Assembly.LoadFrom(System.IO.Path.Combine(dir, "Subassembly.dll"));
 
-            Type myType = a.GetType("Subassembly.DoubleFaceBarrier", true);
-            object subassembly = Activator.CreateInstance(myType, true);
+            Type subassemblyType = subassemblyAssembly.GetType("Subassembly.DoubleFaceBarrier", true);
+            object subassembly = Activator.CreateInstance(subassemblyType, true);
             string[] methodNames = { "GetLogicalNames", "GetInputParameters", "GetOutputParameters", "Draw" };
             foreach (string methodName in methodNames)
-                myType.GetMethod(methodName).Invoke(subassembly, null);
+                subassemblyType.GetMethod(methodName).Invoke(subassembly, null);
 
             return;
         }
